@@ -1,0 +1,192 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Threading;
+
+namespace Galtetia.Atc.Logs
+{
+    public class CuLogFile : AtcLogFileBase
+    {
+        #region Properties
+        public DateTime Timestamp { get; set; } 
+        public string FtpUser { get; set; }
+        public string FtpPwd { get; set; }
+
+        public string DestinationFilePath { get; set; }
+        public string RemoteFilePath { get; set; }
+        public string[] DataRecords { get; set; }
+        public string DecodeFileName { get; set; }
+        public List<CuLogRecord> Records { get; set; }
+
+        #endregion
+
+        #region Constructor
+        public CuLogFile()
+        {
+            Records = new List<CuLogRecord>();
+        }
+        #endregion
+
+        public void SetFtpDirectory()
+        {
+            RemoteFileWithSd = @"ftp://" + this.IpAddress + @"/%2F/mnt/sd_card/cuLogging/" + this.NameOfLog;
+            RemoteFileWithoutSd = @"ftp://" + this.IpAddress + @"/%2F/atc/ramdata/cuLogging/" + this.NameOfLog;
+        }
+
+        public int IsNumber(string numString)
+        {
+            int isNum;
+            if (int.TryParse(numString, out isNum))
+            {
+                return isNum;
+            }
+            else
+            {
+                return 0;
+            }
+        }
+
+        public override FtpAccessResponse GetLogFile()
+        {
+            var sw = new System.Diagnostics.Stopwatch();
+            sw.Start();
+            if (!IsInsideFolder(DestinationFilePath, DestinationFilePath + this.NameOfLog))
+            {
+                return FtpAccessResponse.FileNotFound;
+            }
+            if (DownloadFile(FtpUser, FtpPwd, RemoteFilePath + this.NameOfLog, DestinationFilePath + this.NameOfLog))
+            {
+                FileInfo fileToDecompress = new FileInfo(DestinationFilePath + this.NameOfLog);
+                Decompress(fileToDecompress);
+                return FtpAccessResponse.Ok;
+            }
+            else
+            {
+                return FtpAccessResponse.FileNotFound;
+            }
+        }
+
+        private static bool IsInsideFolder(string folder, string path)
+        {
+            try
+            {
+                string baseFull = Path.GetFullPath(string.IsNullOrEmpty(folder) ? "." : folder);
+                if (!baseFull.EndsWith(Path.DirectorySeparatorChar.ToString()) && !baseFull.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
+                {
+                    baseFull += Path.DirectorySeparatorChar;
+                }
+                string full = Path.GetFullPath(path);
+                return full.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        public override void Decompress(FileInfo fileToDecompress)
+        {
+            using (FileStream originalFileStream = fileToDecompress.OpenRead())
+            {
+                string currentFileName = fileToDecompress.FullName;
+                string newFileName = currentFileName.Remove(currentFileName.Length - fileToDecompress.Extension.Length);
+
+                if (currentFileName.EndsWith(".gz"))
+                {
+                    using (FileStream decompressedFileStream = File.Create(newFileName))
+                    {
+                        using (GZipStream decompressionStream = new GZipStream(originalFileStream, CompressionMode.Decompress))
+                        {
+                            decompressionStream.CopyTo(decompressedFileStream);
+                            Console.WriteLine("Decompressed: {0}", fileToDecompress.Name);
+                        }
+
+                        DecompressedFileName = newFileName;
+                    }
+                }
+                else
+                {
+                    DecompressedFileName = currentFileName;
+                }
+            }
+        }
+
+        public override string NameOfLog
+        {
+            get
+            {
+                return base.NameOfLog;
+            }
+            set
+            {
+                base.NameOfLog = value;
+                string[] fileTimestamp = NameOfLog.Replace(".dat.gz", "").Split('_');
+                try
+                {
+                     Timestamp = new DateTime(IsNumber(fileTimestamp[0]), IsNumber(fileTimestamp[1]), IsNumber(fileTimestamp[2]), IsNumber(fileTimestamp[3]), 0, 0);
+                }
+                catch (Exception)
+                {
+                    Timestamp = DateTime.Now;
+                }
+            }
+        }
+
+        public override bool ReadLogFile()
+        {
+            try
+            {
+                while (!File.Exists(DecodeFileName))
+                {
+                    Thread.Sleep(3000);
+                }
+
+                var fileRecords = File.ReadLines(DecodeFileName);
+                LogRecords = fileRecords.ToArray();
+                DataRecords = new string[LogRecords.Length - 9];
+
+                Array.Copy(LogRecords, 8, DataRecords, 0, DataRecords.Length);
+
+                foreach (string logRecord in LogRecords)
+                {
+                    if (logRecord[0] != ',')
+                    {
+                        var tempData = logRecord.Split(',');
+                        DateTime recordTime;
+                        CuLogRecord x = new CuLogRecord();
+                        if (DateTime.TryParse(tempData[0], out recordTime))
+                        {
+                            x.Timestamp = recordTime;
+                        }
+                        x.TimestampString = tempData[0];
+                        x.EventId = (EventId)int.Parse(tempData[1]);
+                        if (long.TryParse(tempData[2], out long value))
+                        {
+                            x.EventValue = value;
+                        }
+                        else
+                        {
+                            x.EventValue = 0;
+                        }
+                        x.Index = Records.Count + 1;
+                        Records.Add(x);
+                    }
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+
+
+        public override string ToString()
+        {
+            return NameOfLog;
+        }
+    }
+}
