@@ -47,7 +47,7 @@ namespace Galtetia.Atc.Logs
             }
         }
 
-        public string LocalLogFolder { get; set; }
+        public string LocalLogFolder { get; set; } = @"C:/ProgramData/Northwind Signals/";
 
         public string[] LogRecords { get; set; } = Array.Empty<string>();
 
@@ -109,7 +109,7 @@ namespace Galtetia.Atc.Logs
             var sw = new System.Diagnostics.Stopwatch();
             sw.Start();
 
-            string localNameAndPath = @"C:/ProgramData/Northwind Signals/" + this.IpAddress + '-' + this.NameOfLog + ".gz";
+            string localNameAndPath = Path.Combine(LocalLogFolder, this.IpAddress + '-' + this.NameOfLog + ".gz");
 
             FtpAccessResponse response = FtpAccessResponse.Ok;
 

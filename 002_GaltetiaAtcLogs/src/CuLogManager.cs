@@ -12,9 +12,9 @@ namespace Galtetia.Atc.Logs
         public CuLogSupport cus;
         private bool _includeExtendedEventCodes;
 
-        public string DownloadPath = Path.Combine(Environment.ExpandEnvironmentVariables("%ORIUXDATAFOLDER%"), @"CuLog\");
-        public string ArchivePath = Path.Combine(Environment.ExpandEnvironmentVariables("%ORIUXDATAFOLDER%"), @"CuLog\Archive\");
-        public string DecodePath = Path.Combine(Environment.ExpandEnvironmentVariables("%ORIUXDATAFOLDER%"), @"CuLog\csv_files_e\");
+        public string DownloadPath = Path.Combine(Environment.ExpandEnvironmentVariables("%ORIUXDATAFOLDER%"), @"CuLog/");
+        public string ArchivePath = Path.Combine(Environment.ExpandEnvironmentVariables("%ORIUXDATAFOLDER%"), @"CuLog/Archive/");
+        public string DecodePath = Path.Combine(Environment.ExpandEnvironmentVariables("%ORIUXDATAFOLDER%"), @"CuLog/csv_files_e/");
 
         public bool IncludeExtendedEventCodes
         {
@@ -25,7 +25,8 @@ namespace Galtetia.Atc.Logs
             set
             {
                 _includeExtendedEventCodes = value;
-                DecodePath = Path.Combine(DownloadPath, IncludeExtendedEventCodes ? @"csv_files_x\" : @"csv_files_e\");
+                cus.IncludeExtendedEventCodes = value;
+                DecodePath = Path.Combine(DownloadPath, IncludeExtendedEventCodes ? @"csv_files_x/" : @"csv_files_e/");
             }
         }
 
@@ -58,9 +59,9 @@ namespace Galtetia.Atc.Logs
             FtpPwd = @"<ftp-password>";
 
             DownloadPath = Path.Combine(DownloadPath, IpAddress);
-            ArchivePath = Path.Combine(DownloadPath, @"Archive\");
-            DecodePath = Path.Combine(DownloadPath, IncludeExtendedEventCodes ? @"csv_files_x\" : @"csv_files_e\");
-            DestinationFileName = DownloadPath + @"\";
+            ArchivePath = Path.Combine(DownloadPath, @"Archive/");
+            DecodePath = Path.Combine(DownloadPath, IncludeExtendedEventCodes ? @"csv_files_x/" : @"csv_files_e/");
+            DestinationFileName = DownloadPath + @"/";
         }
 
         public void Start(DateTime getFileSince, bool archive, bool delete)
@@ -156,6 +157,7 @@ namespace Galtetia.Atc.Logs
         {
             try
             {
+                LogCUList = new List<CuLogFile>();
                 string[] directoryList = cus.ConnectFtp(ftp, credentials).Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (var log in directoryList)
                 {

@@ -29,7 +29,7 @@ namespace Galtetia.Atc.Logs
             set 
             {
                 _includeExtendedEventCodes = value;
-                DecodePath = Path.Combine(DownloadPath, IncludeExtendedEventCodes ? @"csv_files_x\" : @"csv_files_e\");
+                DecodePath = Path.Combine(DownloadPath, IncludeExtendedEventCodes ? @"csv_files_x/" : @"csv_files_e/");
             }
         }
         public string FtpUser { get; set; }
@@ -49,7 +49,7 @@ namespace Galtetia.Atc.Logs
         /// IP constructor appends the address to it, and the file-path constructor replaces it
         /// outright.
         /// </summary>
-        public string DownloadPath = Path.Combine(Environment.ExpandEnvironmentVariables("%ORIUXDATAFOLDER%"), @"CuLog\");
+        public string DownloadPath = Path.Combine(Environment.ExpandEnvironmentVariables("%ORIUXDATAFOLDER%"), @"CuLog/");
         public string ArchivePath = "";
         public string DecodePath = "";
 
@@ -65,9 +65,9 @@ namespace Galtetia.Atc.Logs
             FtpUser = "atc";
             FtpPwd = "<ftp-password>";
             DownloadPath = Path.Combine(DownloadPath, IpAddress);
-            ArchivePath = Path.Combine(DownloadPath, @"Archive\");
-            DecodePath = Path.Combine(DownloadPath, @"csv_files_e\");
-            DestinationFileName = DownloadPath + "\\";
+            ArchivePath = Path.Combine(DownloadPath, @"Archive/");
+            DecodePath = Path.Combine(DownloadPath, @"csv_files_e/");
+            DestinationFileName = DownloadPath + "/";
         }
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace Galtetia.Atc.Logs
             if (ext == ".csv")
                 DecodePath = path;
             else
-                DecodePath = Path.Combine(path, @"csv_files_e\");
+                DecodePath = Path.Combine(path, @"csv_files_e/");
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ namespace Galtetia.Atc.Logs
 
         /// <summary>
         /// Starts the decoder from the application folder, with DownloadPath as the working
-        /// directory, and returns without waiting, so the CSV files may not exist yet.
+        /// directory, and waits for it to exit, so the CSV files are complete on return.
         /// </summary>
         public void DecodeFiles()
         {            
@@ -230,6 +230,7 @@ namespace Galtetia.Atc.Logs
             p.StartInfo.UseShellExecute = true;
             p.StartInfo = pinfo;      
             p.Start();
+            p.WaitForExit();
         }
     }
 }
