@@ -114,8 +114,8 @@ namespace CuLogDownload
 
         /// <summary>
         /// Used for a file picked on disk. Path.GetExtension picks the branch, so a.dat.gz counts
-        /// as .gz. Only the exact lower-case .gz, .dat and .csv set DecodeFileName, and in each
-        /// case the CSV is looked up under DecodePath rather than the picked folder.
+        /// as .gz. Only the exact lower-case .gz, .dat and .csv set DecodeFileName: a picked .csv
+        /// is read itself, and for .gz and .dat the decoded CSV is looked up under DecodePath.
         /// </summary>
         public ListWindow(string IpAddress, OpenFileDialog fileDialog)
         {
@@ -151,7 +151,7 @@ namespace CuLogDownload
 
                 if (extensionOfTheFile == ".csv")
                 {
-                    LogFile.DecodeFileName = _CuLogSupport.DecodePath + nameOfTheFile;
+                    LogFile.DecodeFileName = fileDialog.FileName;
                 }
 
                 Title = nameOfTheFile + " Events from " + _CuLogSupport.DownloadPath;
