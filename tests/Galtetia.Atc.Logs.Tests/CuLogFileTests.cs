@@ -20,6 +20,7 @@ namespace Galtetia.Atc.Logs.Tests
         public void GetLogFileReturnsFileNotFoundAndWritesNothing(string name)
         {
             _controller.PutLog(ControllerFixture.SdCuLogs, "x.dat.gz", "1797588000 1 2\n");
+            _controller.PutLog("mnt/sd_card", "x.dat.gz", "1797588000 1 2\n");
             var manager = new CuLogManager(ControllerFixture.Ip);
             var file = manager.StartConnect()[0];
             file.NameOfLog = name;
