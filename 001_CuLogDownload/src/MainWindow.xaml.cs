@@ -77,6 +77,7 @@ namespace CuLogDownload
                 timer.Start();
                 CuLogManager logmanager = new CuLogManager(IpAddress.Text);
                  logmanager.IncludeExtendedEventCodes = Settings.Default.IncludeExtendedEventCodes;
+                logmanager.FtpPwd = Settings.Default.FtpPassword;
                 logfiles = logmanager.StartConnect();
 
                 if (logfiles != null)

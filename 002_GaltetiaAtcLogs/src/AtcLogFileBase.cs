@@ -17,7 +17,7 @@ namespace Galtetia.Atc.Logs
         private readonly ILog _logger = LogManager.GetLogger(typeof(AtcLogFileBase));
         private string _ipAddress;
         protected readonly string _userName = "atc";
-        protected readonly string _password = "<ftp-password>";
+        protected readonly string _password = Environment.GetEnvironmentVariable("ATCFTPPASSWORD");
         protected string _baseDirOnSdCard;
         protected string _baseDirInRam;
 
@@ -119,7 +119,7 @@ namespace Galtetia.Atc.Logs
             {
                 if (DeleteAfterDownload)
                 {
-                    DeleteFile("root", "<root-password>", remoteFileName);
+                    DeleteFile("root", Environment.GetEnvironmentVariable("ATCROOTPASSWORD"), remoteFileName);
                 }
 
                 FileInfo fileToDecompress = new FileInfo(localNameAndPath);
@@ -145,7 +145,7 @@ namespace Galtetia.Atc.Logs
         {
             _logger.Debug("Checking remote access to: " + _baseDirOnSdCard);
 
-            Ping ping = new Ping();
+            using Ping ping = new Ping();
             PingReply pingReply = ping.Send(IpAddress);
 
             // Check for SD card directory first, if not found, then check directory in RAM
@@ -229,12 +229,12 @@ namespace Galtetia.Atc.Logs
                 FtpWebRequest request = CreateFtpWebRequest(ftpSourceFilePath, userName, password);
                 request.Method = WebRequestMethods.Ftp.DownloadFile;
 
-                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
+                using FtpWebResponse response = (FtpWebResponse)request.GetResponse();
                 Stream responseStream = response.GetResponseStream();
 
 
                 // Create a file on the local machine to copy the file into.
-                var fileStream = new FileStream(localDestinationFilePath, FileMode.Create);
+                using var fileStream = new FileStream(localDestinationFilePath, FileMode.Create);
 
                 // Copy the file from server to local machine.
                 while (true)

@@ -4,11 +4,14 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading;
+using log4net;
 
 namespace Galtetia.Atc.Logs
 {
     public class CuLogFile : AtcLogFileBase
     {
+        private readonly ILog _logger = LogManager.GetLogger(typeof(CuLogFile));
+
         #region Properties
         public DateTime Timestamp { get; set; } 
         public string FtpUser { get; set; }
@@ -138,7 +141,8 @@ namespace Galtetia.Atc.Logs
         {
             try
             {
-                while (!File.Exists(DecodeFileName))
+                int waits = 0;
+                while (!File.Exists(DecodeFileName) && waits++ < 3)
                 {
                     Thread.Sleep(3000);
                 }
@@ -149,7 +153,8 @@ namespace Galtetia.Atc.Logs
 
                 Array.Copy(LogRecords, 8, DataRecords, 0, DataRecords.Length);
 
-                foreach (string logRecord in LogRecords)
+                Records = new List<CuLogRecord>();
+                foreach (string logRecord in DataRecords)
                 {
                     if (logRecord[0] != ',')
                     {
@@ -176,8 +181,9 @@ namespace Galtetia.Atc.Logs
                 }
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _logger.Error("Exception reading decoded log file. " + IpAddress + ": " + DecodeFileName, ex);
                 return false;
             }
         }

@@ -56,7 +56,7 @@ namespace Galtetia.Atc.Logs
             RemoteDirectoryWithSd = @"ftp://" + this.IpAddress + @"/%2F/mnt/sd_card/cuLogging/";
             RemoteDirectoryWithoutSd = @"ftp://" + this.IpAddress + @"/%2F/atc/ramdata/cuLogging/";
             FtpUser = @"atc";
-            FtpPwd = @"<ftp-password>";
+            FtpPwd = Environment.GetEnvironmentVariable("ATCFTPPASSWORD");
 
             DownloadPath = Path.Combine(DownloadPath, IpAddress);
             ArchivePath = Path.Combine(DownloadPath, @"Archive/");

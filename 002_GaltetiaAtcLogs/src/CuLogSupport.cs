@@ -63,7 +63,7 @@ namespace Galtetia.Atc.Logs
             RemoteDirectoryWithSd = "ftp://" + IpAddress + "/%2F/mnt/sd_card/cuLogging/"; ;
             RemoteDirectoryWithoutSd = "ftp://" + IpAddress + "/%2F/atc/ramdata/cuLogging/";
             FtpUser = "atc";
-            FtpPwd = "<ftp-password>";
+            FtpPwd = Environment.GetEnvironmentVariable("ATCFTPPASSWORD");
             DownloadPath = Path.Combine(DownloadPath, IpAddress);
             ArchivePath = Path.Combine(DownloadPath, @"Archive/");
             DecodePath = Path.Combine(DownloadPath, @"csv_files_e/");
@@ -77,7 +77,7 @@ namespace Galtetia.Atc.Logs
         /// </summary>
         public CuLogSupport(string filePath,string fileName, string ext)
         {
-            var path = filePath.Replace(fileName, "");
+            var path = filePath.Remove(filePath.Length - fileName.Length);
             DestinationFileName = path;
             DownloadPath = DestinationFileName;
             if (ext == ".csv")
@@ -122,8 +122,8 @@ namespace Galtetia.Atc.Logs
             var request = (FtpWebRequest)WebRequest.Create(ftp);
             request.Method = WebRequestMethods.Ftp.ListDirectory;
             request.Credentials = credentials;
-            var resp = (FtpWebResponse)request.GetResponse();
-            var stream = new StreamReader(resp.GetResponseStream());
+            using var resp = (FtpWebResponse)request.GetResponse();
+            using var stream = new StreamReader(resp.GetResponseStream());
             string list = stream.ReadToEnd();
             stream.Close(); resp.Close();
             return list;

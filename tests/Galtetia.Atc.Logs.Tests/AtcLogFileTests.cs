@@ -49,6 +49,23 @@ namespace Galtetia.Atc.Logs.Tests
         }
 
         [Fact]
+        public void GetLogFileDeletesTheLogWithTheRootPasswordSetting()
+        {
+            string remote = _controller.PutLog(ControllerFixture.SdSplitLogs, "perSplit.gz", "1797588000 1 2\n");
+            var log = new SplitLogFile { IpAddress = ControllerFixture.Ip, LocalLogFolder = _controller.Data, DataOnSdCard = true, DeleteAfterDownload = true };
+            Environment.SetEnvironmentVariable("ATCROOTPASSWORD", "changed");
+            try
+            {
+                Assert.Equal(FtpAccessResponse.Ok, log.GetLogFile());
+                Assert.True(File.Exists(remote));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ATCROOTPASSWORD", ControllerFixture.RootPassword);
+            }
+        }
+
+        [Fact]
         public void CheckRemoteAccessFindsTheSdCardElseRamAndRefusesAWrongPassword()
         {
             var log = new SplitLogFile { IpAddress = ControllerFixture.Ip };
@@ -61,6 +78,11 @@ namespace Galtetia.Atc.Logs.Tests
             Assert.True(log.DataOnSdCard);
 
             Assert.Equal(FtpAccessResponse.AuthenticationFailure, log.CheckRemoteAccess("atc", "wrong"));
+
+            Environment.SetEnvironmentVariable("ATCFTPPASSWORD", "changed");
+            var changed = new SplitLogFile { IpAddress = ControllerFixture.Ip };
+            Environment.SetEnvironmentVariable("ATCFTPPASSWORD", ControllerFixture.FtpPassword);
+            Assert.Equal(FtpAccessResponse.AuthenticationFailure, changed.CheckRemoteAccess());
         }
     }
 

@@ -11,7 +11,8 @@ namespace Galtetia.Atc.Logs.Tests
 {
     /// <summary>
     /// Starts stubs/controller-ftp.py once on a temporary folder, the controller's file system, and
-    /// points ORIUXDATAFOLDER at another, where the library keeps its downloads.
+    /// points ORIUXDATAFOLDER at another, where the library keeps its downloads. ATCFTPPASSWORD and
+    /// ATCROOTPASSWORD hold the stand-in controller's passwords.
     /// </summary>
     public sealed class ControllerFixture : IDisposable
     {
@@ -20,6 +21,8 @@ namespace Galtetia.Atc.Logs.Tests
         public const string RamCuLogs = "atc/ramdata/cuLogging";
         public const string SdSplitLogs = "mnt/sd_card/spltyLogging";
         public const string RamSplitLogs = "root/northwind/Logging/spltyLogging";
+        public const string FtpPassword = "<ftp-password>";
+        public const string RootPassword = "<root-password>";
 
         private readonly Process _server;
         public string Controller { get; } = Directory.CreateTempSubdirectory("controller").FullName;
@@ -28,6 +31,8 @@ namespace Galtetia.Atc.Logs.Tests
         public ControllerFixture()
         {
             Environment.SetEnvironmentVariable("ORIUXDATAFOLDER", Data);
+            Environment.SetEnvironmentVariable("ATCFTPPASSWORD", FtpPassword);
+            Environment.SetEnvironmentVariable("ATCROOTPASSWORD", RootPassword);
             string stubs = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(stubs, "stubs", "controller-ftp.py")))
                 stubs = Path.GetDirectoryName(stubs.TrimEnd('/'));

@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Galtetia.Atc.Logs.Tests
@@ -30,7 +32,7 @@ namespace Galtetia.Atc.Logs.Tests
         }
 
         [Fact]
-        public void ReadLogFileReadsTheDecodedEventsAndFailsOnALineItCannotRead()
+        public async Task ReadLogFileReadsTheDecodedEventsAndFailsOnABadLineOrNoFile()
         {
             var support = new CuLogSupport(ControllerFixture.Ip);
             support.CreateFolder(support.DownloadPath);
@@ -39,11 +41,15 @@ namespace Galtetia.Atc.Logs.Tests
             var file = new CuLogFile { DecodeFileName = support.DecodePath + "a.csv" };
 
             Assert.True(file.ReadLogFile());
+            Assert.True(file.ReadLogFile()); // a second view of the same log reads it afresh
             Assert.Equal(new[] { "2026-12-18 10:00:00.0,1,2", "2026-12-18 10:01:00.5,82,5" }, file.DataRecords);
             Assert.Equal(new[] { EventId.PhaseBeginGreen, EventId.DetectorOn }, file.Records.ConvertAll(r => r.EventId));
 
-            File.AppendAllText(file.DecodeFileName, "2026-12-18 10:02:00.0,gap,1\n");
+            File.WriteAllText(file.DecodeFileName, File.ReadAllText(file.DecodeFileName).Replace(",82,5", ",gap,5"));
             Assert.False(new CuLogFile { DecodeFileName = file.DecodeFileName }.ReadLogFile());
+
+            var noFile = new CuLogFile { DecodeFileName = support.DecodePath + "b.csv" };
+            Assert.False(await Task.Run(noFile.ReadLogFile).WaitAsync(TimeSpan.FromSeconds(30)));
         }
     }
 }
