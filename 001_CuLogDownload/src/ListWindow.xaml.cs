@@ -95,8 +95,8 @@ namespace CuLogDownload
                 }
                 else if (LogFile.NameOfLog.EndsWith("dat"))
                 {
-                    LogFile.DecodeFileName = _CuLogSupport.DecodePath + LogFile.NameOfLog.Replace("dat", "csv");
-                    Title = LogFile.NameOfLog.Replace("dat", "csv") + " Events from " + _CuLogSupport.IpAddress;
+                    LogFile.DecodeFileName = _CuLogSupport.DecodePath + LogFile.NameOfLog.Remove(LogFile.NameOfLog.Length - 3) + "csv";
+                    Title = LogFile.NameOfLog.Remove(LogFile.NameOfLog.Length - 3) + "csv Events from " + _CuLogSupport.IpAddress;
                 }
 
                 LogFile.ReadLogFile();
@@ -146,7 +146,7 @@ namespace CuLogDownload
                 if (extensionOfTheFile == ".dat")
                 {
                     _CuLogSupport.DecodeFiles();
-                    LogFile.DecodeFileName = _CuLogSupport.DecodePath + nameOfTheFile.Replace("dat", "csv");
+                    LogFile.DecodeFileName = _CuLogSupport.DecodePath + nameOfTheFile.Remove(nameOfTheFile.Length - 3) + "csv";
                 }
 
                 if (extensionOfTheFile == ".csv")
