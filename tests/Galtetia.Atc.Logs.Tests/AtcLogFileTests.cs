@@ -49,7 +49,7 @@ namespace Galtetia.Atc.Logs.Tests
         }
 
         [Fact]
-        public void GetLogFileDeletesTheLogWithTheRootPasswordSetting()
+        public void GetLogFileKeepsTheLogWhenTheRootPasswordSettingIsWrong()
         {
             string remote = _controller.PutLog(ControllerFixture.SdSplitLogs, "perSplit.gz", "1797588000 1 2\n");
             var log = new SplitLogFile { IpAddress = ControllerFixture.Ip, LocalLogFolder = _controller.Data, DataOnSdCard = true, DeleteAfterDownload = true };
