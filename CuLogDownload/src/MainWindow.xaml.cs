@@ -173,28 +173,27 @@ namespace CuLogDownload
 
         /// <summary>
         /// Shared by the View button and row double-click. With several rows selected, only
-        /// SelectedItem, the first one selected, is opened. MessageBox.Show takes the text first
-        /// and the title second, so _Caption holds the sentence and message holds the title.
+        /// SelectedItem, the first one selected, is opened.
         /// </summary>
         private void ViewSelectedFile()
         {
-            string _Caption;
+            string message;
 
             if (this.ListOfFiles.Items.Count == 0)
             {
-                _Caption = "Please retrieve directory list from a connected device first.";
-                string message = "Empty directory list";
+                message = "Please retrieve directory list from a connected device first.";
+                string _Caption = "Empty directory list";
 
-                MessageBox.Show(_Caption, message, MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(message, _Caption, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
             if (this.ListOfFiles.SelectedItem == null)
             {
-                _Caption = "Please select a log from the directory list.";
-                string message = "No selected file";
+                message = "Please select a log from the directory list.";
+                string _Caption = "No selected file";
 
-                MessageBox.Show(_Caption, message, MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(message, _Caption, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
