@@ -182,8 +182,8 @@ namespace Galtetia.Atc.Logs
 
             try
             {
-                FtpWebResponse x = (FtpWebResponse)request.GetResponse();
-                x.Close();
+                FtpWebResponse listResponse = (FtpWebResponse)request.GetResponse();
+                listResponse.Close();
                 response = FtpAccessResponse.Ok;
             }
             catch (WebException ex)

@@ -38,12 +38,12 @@ namespace Galtetia.Atc.Logs
             RemoteFileWithoutSd = @"ftp://" + this.IpAddress + @"/%2F/atc/ramdata/cuLogging/" + this.NameOfLog;
         }
 
-        public int IsNumber(string numString)
+        public int ToNumber(string numString)
         {
-            int isNum;
-            if (int.TryParse(numString, out isNum))
+            int number;
+            if (int.TryParse(numString, out number))
             {
-                return isNum;
+                return number;
             }
             else
             {
@@ -128,7 +128,7 @@ namespace Galtetia.Atc.Logs
                 string[] fileTimestamp = NameOfLog.Replace(".dat.gz", "").Split('_');
                 try
                 {
-                     Timestamp = new DateTime(IsNumber(fileTimestamp[0]), IsNumber(fileTimestamp[1]), IsNumber(fileTimestamp[2]), IsNumber(fileTimestamp[3]), 0, 0);
+                     Timestamp = new DateTime(ToNumber(fileTimestamp[0]), ToNumber(fileTimestamp[1]), ToNumber(fileTimestamp[2]), ToNumber(fileTimestamp[3]), 0, 0);
                 }
                 catch (Exception)
                 {
@@ -160,23 +160,23 @@ namespace Galtetia.Atc.Logs
                     {
                         var tempData = logRecord.Split(',');
                         DateTime recordTime;
-                        CuLogRecord x = new CuLogRecord();
+                        CuLogRecord record = new CuLogRecord();
                         if (DateTime.TryParse(tempData[0], out recordTime))
                         {
-                            x.Timestamp = recordTime;
+                            record.Timestamp = recordTime;
                         }
-                        x.TimestampString = tempData[0];
-                        x.EventId = (EventId)int.Parse(tempData[1]);
+                        record.TimestampString = tempData[0];
+                        record.EventId = (EventId)int.Parse(tempData[1]);
                         if (long.TryParse(tempData[2], out long value))
                         {
-                            x.EventValue = value;
+                            record.EventValue = value;
                         }
                         else
                         {
-                            x.EventValue = 0;
+                            record.EventValue = 0;
                         }
-                        x.Index = Records.Count + 1;
-                        Records.Add(x);
+                        record.Index = Records.Count + 1;
+                        Records.Add(record);
                     }
                 }
                 return true;
