@@ -32,17 +32,17 @@ namespace Galtetia.Atc.Logs.TestStubs
         /// </summary>
         public static AtcLogFileStub AtcLogFile_ConnectionFailureOnCheck = new AtcLogFileStub()
         {
-            _checkRemoceAccessResponse = FtpAccessResponse.ConnectionFailure,
+            _checkRemoteAccessResponse = FtpAccessResponse.ConnectionFailure,
         };
 
         public static AtcLogFileStub AtcLogFile_AuthenticationFailureOnCheck = new AtcLogFileStub()
         {
-            _checkRemoceAccessResponse = FtpAccessResponse.AuthenticationFailure,
+            _checkRemoteAccessResponse = FtpAccessResponse.AuthenticationFailure,
         };
 
-        public static AtcLogFileStub AtcLogFile_UnexpectednFailureOnCheck = new AtcLogFileStub()
+        public static AtcLogFileStub AtcLogFile_UnexpectedFailureOnCheck = new AtcLogFileStub()
         {
-            _checkRemoceAccessResponse = FtpAccessResponse.UnexpectedFailure,
+            _checkRemoteAccessResponse = FtpAccessResponse.UnexpectedFailure,
         };
         /// <summary>
         /// Field initializers run before this object initializer, so 10 and 5 replace the defaults
@@ -50,18 +50,18 @@ namespace Galtetia.Atc.Logs.TestStubs
         /// </summary>
         public static AtcLogFileStub AtcLogFile_OkOnCheckAndGetLog = new AtcLogFileStub()
         {
-            _checkRemoceAccessResponse = FtpAccessResponse.Ok,
+            _checkRemoteAccessResponse = FtpAccessResponse.Ok,
             _getLogFileAccessResponse = FtpAccessResponse.Ok,
             _totalLogRecords = 10,
             _logRecordsSince = 5,
-            _deleteFileResonse = true,
+            _deleteFileResponse = true,
             _downloadFileResponse = true,
         };
 
-        private FtpAccessResponse _checkRemoceAccessResponse;
+        private FtpAccessResponse _checkRemoteAccessResponse;
         private FtpAccessResponse _getLogFileAccessResponse;
         private bool _downloadFileResponse;
-        private bool _deleteFileResonse;
+        private bool _deleteFileResponse;
 
 
         private bool _dataOnSdCard;
@@ -130,23 +130,23 @@ namespace Galtetia.Atc.Logs.TestStubs
                 if (_firstTimeChecked)
                 {
                     _firstTimeChecked = false;
-                    return _checkRemoceAccessResponse;
+                    return _checkRemoteAccessResponse;
                 }
                 else
                     return FtpAccessResponse.Ok;
             }
             else
-                return _checkRemoceAccessResponse;
+                return _checkRemoteAccessResponse;
         }
 
         public FtpAccessResponse CheckRemoteAccess(string userName, string password)
         {
-            return _checkRemoceAccessResponse;
+            return _checkRemoteAccessResponse;
         }
 
         public FtpAccessResponse CheckRemoteAccess(string userName, string password, string remoteDirectory)
         {
-            return _checkRemoceAccessResponse;
+            return _checkRemoteAccessResponse;
         }
 
         public bool DownloadFile(string userName, string password, string ftpSourceFilePath, string localDestinationFilePath)
@@ -156,7 +156,7 @@ namespace Galtetia.Atc.Logs.TestStubs
 
         public bool DeleteFile(string userName, string password, string ftpSourceFilePath)
         {
-            return _deleteFileResonse;
+            return _deleteFileResponse;
         }
 
         public DateTime NewestRecordDateTime { get; }
