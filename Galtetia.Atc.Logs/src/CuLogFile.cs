@@ -158,16 +158,16 @@ namespace Galtetia.Atc.Logs
                 {
                     if (logRecord[0] != ',')
                     {
-                        var tempData = logRecord.Split(',');
+                        var fields = logRecord.Split(',');
                         DateTime recordTime;
                         CuLogRecord record = new CuLogRecord();
-                        if (DateTime.TryParse(tempData[0], out recordTime))
+                        if (DateTime.TryParse(fields[0], out recordTime))
                         {
                             record.Timestamp = recordTime;
                         }
-                        record.TimestampString = tempData[0];
-                        record.EventId = (EventId)int.Parse(tempData[1]);
-                        if (long.TryParse(tempData[2], out long value))
+                        record.TimestampString = fields[0];
+                        record.EventId = (EventId)int.Parse(fields[1]);
+                        if (long.TryParse(fields[2], out long value))
                         {
                             record.EventValue = value;
                         }

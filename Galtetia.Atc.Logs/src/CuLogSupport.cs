@@ -146,7 +146,7 @@ namespace Galtetia.Atc.Logs
         /// otherwise File.Copy throws and that file is skipped. Source attributes are reset to
         /// Normal first.
         /// </summary>
-        public void CopyFiles(string pathOrigin, string pathDesination, string [] extensions)
+        public void CopyFiles(string pathOrigin, string pathDestination, string [] extensions)
         {            
             var files = GetFiles(pathOrigin, extensions);      
             foreach (var file in files)
@@ -154,7 +154,7 @@ namespace Galtetia.Atc.Logs
                 try
                 {
                     file.Attributes = FileAttributes.Normal;
-                    File.Copy(file.FullName, pathDesination + "/" + file.Name);
+                    File.Copy(file.FullName, pathDestination + "/" + file.Name);
                 }
                 catch
                 {
@@ -197,7 +197,7 @@ namespace Galtetia.Atc.Logs
         /// The same per-file rules as CopyFiles apply: an existing target or a missing folder makes
         /// File.Move throw, and that file stays where it was.
         /// </summary>
-        public void MoveFiles(string pathOrigin, string pathDesination, string[] extensions)
+        public void MoveFiles(string pathOrigin, string pathDestination, string[] extensions)
         {            
             var files = GetFiles(pathOrigin, extensions);
             foreach (var file in files)
@@ -205,7 +205,7 @@ namespace Galtetia.Atc.Logs
                 try
                 {
                     file.Attributes = FileAttributes.Normal;
-                    File.Move(file.FullName, pathDesination + "/" + file.Name);
+                    File.Move(file.FullName, pathDestination + "/" + file.Name);
                 }
                 catch
                 {
