@@ -73,8 +73,6 @@ namespace CuLogDownload
             try
             {
                 this.ListOfFiles.ItemsSource = null;
-                System.Diagnostics.Stopwatch timer = new Stopwatch();
-                timer.Start();
                 CuLogManager logmanager = new CuLogManager(IpAddress.Text);
                  logmanager.IncludeExtendedEventCodes = Settings.Default.IncludeExtendedEventCodes;
                 logmanager.FtpPwd = Settings.Default.FtpPassword;

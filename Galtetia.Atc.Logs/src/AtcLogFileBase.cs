@@ -106,9 +106,6 @@ namespace Galtetia.Atc.Logs
 
         public virtual FtpAccessResponse GetLogFile()
         {
-            var sw = new System.Diagnostics.Stopwatch();
-            sw.Start();
-
             string localNameAndPath = Path.Combine(LocalLogFolder, this.IpAddress + '-' + this.NameOfLog + ".gz");
 
             FtpAccessResponse response = FtpAccessResponse.Ok;
@@ -377,8 +374,7 @@ namespace Galtetia.Atc.Logs
         {
             try
             {
-                var fileRecords = File.ReadLines(DecompressedFileName);
-                LogRecords = fileRecords.ToArray();
+                LogRecords = File.ReadLines(DecompressedFileName).ToArray();
                 return true;
             }
             catch (Exception ex)

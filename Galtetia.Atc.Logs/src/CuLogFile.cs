@@ -53,8 +53,6 @@ namespace Galtetia.Atc.Logs
 
         public override FtpAccessResponse GetLogFile()
         {
-            var sw = new System.Diagnostics.Stopwatch();
-            sw.Start();
             if (!IsInsideFolder(DestinationFilePath, DestinationFilePath + this.NameOfLog))
             {
                 return FtpAccessResponse.FileNotFound;
@@ -147,8 +145,7 @@ namespace Galtetia.Atc.Logs
                     Thread.Sleep(3000);
                 }
 
-                var fileRecords = File.ReadLines(DecodeFileName);
-                LogRecords = fileRecords.ToArray();
+                LogRecords = File.ReadLines(DecodeFileName).ToArray();
                 DataRecords = new string[LogRecords.Length - 9];
 
                 Array.Copy(LogRecords, 8, DataRecords, 0, DataRecords.Length);
