@@ -42,7 +42,7 @@ namespace Galtetia.Atc.Logs
         public string FtpUser { get; set; }
         public string FtpPwd { get; set; }
         public bool ArchiveDownloadedFiles { get; set; }
-        private string DestinationFileName { get; set; }
+        private string DestinationFilePath { get; set; }
 
         public string RemoteDirectoryWithSd { get; set; }
         private string RemoteDirectoryWithoutSd { get; set; }
@@ -61,7 +61,7 @@ namespace Galtetia.Atc.Logs
             DownloadPath = Path.Combine(DownloadPath, IpAddress);
             ArchivePath = Path.Combine(DownloadPath, @"Archive/");
             DecodePath = Path.Combine(DownloadPath, IncludeExtendedEventCodes ? @"csv_files_x/" : @"csv_files_e/");
-            DestinationFileName = DownloadPath + @"/";
+            DestinationFilePath = DownloadPath + @"/";
         }
 
         public void Start(DateTime getFileSince, bool archive, bool delete)
@@ -166,7 +166,7 @@ namespace Galtetia.Atc.Logs
                         NameOfLog = log,
                         IpAddress = this.IpAddress,
                         RemoteFilePath = RemoteFilePath,
-                        DestinationFilePath = DestinationFileName,
+                        DestinationFilePath = DestinationFilePath,
                         FtpPwd = FtpPwd,
                         FtpUser = FtpUser
                     };

@@ -36,7 +36,7 @@ namespace Galtetia.Atc.Logs
         public string FtpPwd { get; set; }
 
         public bool ArchiveDownloadedFiles { get; set; }
-        private string DestinationFileName { get;  set; }
+        private string DestinationFilePath { get;  set; }
         public string RemoteDirectoryWithSd { get; set; }
         private string RemoteDirectoryWithoutSd { get; set; }
 
@@ -67,7 +67,7 @@ namespace Galtetia.Atc.Logs
             DownloadPath = Path.Combine(DownloadPath, IpAddress);
             ArchivePath = Path.Combine(DownloadPath, @"Archive/");
             DecodePath = Path.Combine(DownloadPath, @"csv_files_e/");
-            DestinationFileName = DownloadPath + "/";
+            DestinationFilePath = DownloadPath + "/";
         }
 
         /// <summary>
@@ -78,8 +78,8 @@ namespace Galtetia.Atc.Logs
         public CuLogSupport(string filePath,string fileName, string ext)
         {
             var path = filePath.Remove(filePath.Length - fileName.Length);
-            DestinationFileName = path;
-            DownloadPath = DestinationFileName;
+            DestinationFilePath = path;
+            DownloadPath = DestinationFilePath;
             if (ext == ".csv")
                 DecodePath = path;
             else
